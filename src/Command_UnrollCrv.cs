@@ -1,0 +1,55 @@
+using System;
+using Rhino;
+using Rhino.Runtime;
+using Rhino.Commands;
+using System.Security.Cryptography;
+using System.Text;
+
+/// <summary>
+/// Builds the wrapped script once and reuses it on later runs.
+/// </summary>
+[CommandStyle(Style.ScriptRunner)]
+public class Command_UnrollCrv : Rhino.Commands.Command
+{
+  string m_script;
+  public override string EnglishName { get { return "UnrollCrv"; } }
+  protected override Result RunCommand(RhinoDoc doc, RunMode mode)
+  {
+    CompilerPlugin.LoadLibraries();
+    if (m_script == null)
+    {
+      var resman = new System.Resources.ResourceManager("ScriptCode", System.Reflection.Assembly.GetExecutingAssembly());
+      m_script = resman.GetString("UnrollCrv");
+      // A missing resource leaves m_script null, so the next run retries the lookup.
+      if (m_script == null)
+      {
+        RhinoApp.WriteLine("The script code for {0} could not be retrieved from the plugin resources.", EnglishName);
+        return Result.Failure;
+      }
+      m_script = DecryptString(m_script);
+      m_script = string.Format("-_RunScript ( {0} )", m_script);
+    }
+    // Any false result from RunScript is reported as Cancel, not Failure.
+    if (RhinoApp.RunScript(m_script, false))
+      return Result.Success;
+    return Result.Cancel;
+  }
+  string DecryptString(string text)
+  {
+    if (text == null) throw new ArgumentNullException("text");
+    if (text.Length == 0) return string.Empty;
+    var encrypted = Convert.FromBase64String(text);
+    var aes = new RijndaelManaged();
+		aes.KeySize = 128;
+    aes.BlockSize = 128;
+    var guid = new Guid("cff4ef5d-1070-6569-2884-64fd9533c026");
+    // ToByteArray yields 16 bytes, matching the 128-bit key and block sizes.
+    aes.Key = guid.ToByteArray();
+    aes.IV = guid.ToByteArray();
+    aes.Mode = CipherMode.CBC;
+    aes.Padding = PaddingMode.PKCS7;
+    var aesDecrypt = aes.CreateDecryptor();
+    byte[] bytes = aesDecrypt.TransformFinalBlock(encrypted, 0, encrypted.Length);
+    return Encoding.UTF8.GetString(bytes);
+  }
+}
