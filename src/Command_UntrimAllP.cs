@@ -19,14 +19,14 @@ public class Command_UntrimAllP : Rhino.Commands.Command
     if (m_script == null)
     {
       var resman = new System.Resources.ResourceManager("ScriptCode", System.Reflection.Assembly.GetExecutingAssembly());
-      m_script = resman.GetString("UntrimAllP");
+      string script = resman.GetString("UntrimAllP");
       // A missing resource leaves m_script null, so the next run retries the lookup.
-      if (m_script == null)
+      if (script == null)
       {
         RhinoApp.WriteLine("The script code for {0} could not be retrieved from the plugin resources.", EnglishName);
         return Result.Failure;
       }
-      m_script = DecryptString(m_script);
+      m_script = DecryptString(script);
       m_script = string.Format("-_RunScript ( {0} )", m_script);
     }
     // Any false result from RunScript is reported as Cancel, not Failure.

@@ -1,6 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Resources;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Rhino;
 using Rhino.Commands;
 using Rhino.PlugIns;
@@ -65,6 +70,47 @@ public class CommandTests
       string written = Run(name, out result);
       Assert.Equal(Result.Failure, result);
       Assert.Contains("The script code for " + name + " could not be retrieved from the plugin resources.", written);
+    }
+  }
+
+  /// <summary>
+  /// Writes a satellite assembly beside the .rhp whose ScriptCode resources, for the culture
+  /// given, hold a script for name that is not base64 and so does not decrypt.
+  /// </summary>
+  static void WriteUndecryptableScript(string cultureName, string name)
+  {
+    string dir = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, cultureName);
+    Directory.CreateDirectory(dir);
+    AssemblyName assemblyName = new AssemblyName("CompilerPlugin.resources");
+    assemblyName.CultureInfo = new CultureInfo(cultureName);
+    AssemblyBuilder assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(assemblyName, AssemblyBuilderAccess.Save, dir);
+    ModuleBuilder module = assembly.DefineDynamicModule("CompilerPlugin.resources.dll", "CompilerPlugin.resources.dll");
+    IResourceWriter writer = module.DefineResource("ScriptCode." + cultureName + ".resources", "", ResourceAttributes.Public);
+    writer.AddResource(name, "not a script");
+    assembly.Save("CompilerPlugin.resources.dll");
+  }
+
+  [Theory]
+  [InlineData("fr", "PipeSmooth")]
+  [InlineData("de", "AlignPointsFitPlane")]
+  public void RunScriptCommandWhoseScriptDoesNotDecryptFailsOnEveryRun(string cultureName, string name)
+  {
+    WriteUndecryptableScript(cultureName, name);
+    CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+    Thread.CurrentThread.CurrentUICulture = new CultureInfo(cultureName);
+    try
+    {
+      for (int run = 0; run < 2; run++)
+      {
+        Result result;
+        string written = Run(name, out result);
+        Assert.Equal(Result.Failure, result);
+        Assert.Contains(typeof(FormatException).FullName, written);
+      }
+    }
+    finally
+    {
+      Thread.CurrentThread.CurrentUICulture = culture;
     }
   }
 

@@ -22,14 +22,14 @@ namespace UserScript.Commands
       if (m_script == null)
       {
         ResourceManager manager = new ResourceManager("ScriptCode", Assembly.GetExecutingAssembly() );
-        m_script = manager.GetString(EnglishName);
-        if (m_script == null)
+        string script = manager.GetString(EnglishName);
+        if (script == null)
         {
           Rhino.RhinoApp.WriteLine("The script code for {0} could not be retrieved from the plugin resources.", EnglishName);
           return Rhino.Commands.Result.Failure;
         }
 
-        m_script = DecryptString(m_script);
+        m_script = DecryptString(script);
 
         // The dash runs RunScript without a dialog, and the whole script is passed as one
         // parenthesised block.
