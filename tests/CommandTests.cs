@@ -90,6 +90,7 @@ public class CommandTests
     assembly.Save("CompilerPlugin.resources.dll");
   }
 
+  // A satellite stays loaded once read, so each case writes its own culture.
   [Theory]
   [InlineData("fr", "PipeSmooth")]
   [InlineData("de", "AlignPointsFitPlane")]
